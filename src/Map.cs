@@ -305,7 +305,7 @@ namespace Halos_Bane
                     Reflexive.reflexivesTranslatedOffset = translatedOffset;
                     Reflexive.reflexivesTranslatedOffsetInTag = translatedOffset - tagIndexTagOffset[tagToScan];
                     Reflexive.reflexivesStartingTagIndexIndexer = tagToScan;
-                    // A value below 0 or above the tag size means the pointer leaves its own tag.
+                    // A value below 0 or at or above the tag size means the pointer leaves its own tag.
                     // interflexiveChecker looks for exactly that condition.
                     Reflexive.reflexivesInterflexiveTester = translatedOffset - tagIndexTagOffset[tagToScan];
                     Reflexive.reflexivesEndingTagIndexIndexer = tagToScan;
@@ -336,7 +336,7 @@ namespace Halos_Bane
                 ScannedReflexives TempReflexives = new ScannedReflexives();
                 reflexivesCounter = reflexivesIC.Count;
                 for (reflexiveIndex = 0; reflexiveIndex < reflexivesCounter; reflexiveIndex++)
-                    if (((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesInterflexiveTester < 0 | ((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesInterflexiveTester > tagIndexTagSize[((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesStartingTagIndexIndexer])
+                    if (((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesInterflexiveTester < 0 | ((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesInterflexiveTester >= tagIndexTagSize[((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesStartingTagIndexIndexer])
                     {
                         discriminator = 1;
                         for (tagIndex = 0; tagIndex < metaCount; tagIndex++)
@@ -606,11 +606,11 @@ namespace Halos_Bane
 
             for (Counter1 = 0; Counter1 < tagMetaReflexiveOffset.Count; Counter1++)
             {
-                // The parent is the largest target strictly below this pointer's position, or 0
+                // The parent is the largest target at or below this pointer's position, or 0
                 // when there is none.
                 int temp1Int = 0;
                 for (Counter2 = 0; Counter2 < tagMetaReflexiveOffset.Count; Counter2++)
-                    if (Convert.ToInt32(tagMetaReflexiveOffset[Counter1]) > Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]) &
+                    if (Convert.ToInt32(tagMetaReflexiveOffset[Counter1]) >= Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]) &
                         Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]) > temp1Int)
                         temp1Int = Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]);
                 tagMetaReflexiveNestedParentOffset.Add(temp1Int);
@@ -631,9 +631,9 @@ namespace Halos_Bane
             {
                 int temp1Int = 0;
                 // The chunk starts are sorted ascending, so the last match is the closest start
-                // below the pointer, and the result is the distance from that start.
+                // at or below the pointer, and the result is the distance from that start.
                 for (Counter2 = 0; Counter2 < tagMetaReflexiveChunkOffsets.Count; Counter2++)
-                    if (Convert.ToInt32(tagMetaReflexiveOffset[Counter1]) > Convert.ToInt32(tagMetaReflexiveChunkOffsets[Counter2]))
+                    if (Convert.ToInt32(tagMetaReflexiveOffset[Counter1]) >= Convert.ToInt32(tagMetaReflexiveChunkOffsets[Counter2]))
                         temp1Int = Convert.ToInt32(tagMetaReflexiveOffset[Counter1]) - Convert.ToInt32(tagMetaReflexiveChunkOffsets[Counter2]);
                 tagMetaReflexiveNestedOffset.Add(temp1Int);
             }

@@ -136,5 +136,24 @@ namespace Halos_Bane.Tests
             Assert.Equal(@"2         | 4404      | 52           | 1         | 4496             | 16                      | 32        | 12          | 4368                    | 16                             | 4356         | 4                   | 4528         | 48                  | levels\tag0    |    levels\tag1", rows[3]);
             Assert.Equal(@"3         | 4500      | 20           | 1         | 4528             | 48                      | 16        | 4           | 4496                    | 16                             | 4404         | -76                 | 4544         | 64                  | levels\tag1    |    levels\tag1", rows[4]);
         }
+
+        [Fact]
+        public void PointersOnABoundaryBelongToTheTagBlockOrChunkStartingThere()
+        {
+            Map map = new Map();
+            map.FilePath = WriteMap(new int[] { 0x80, 0x60, 0x20 },
+                0x1108, 2, 0x1120, 0x1120, 1, 0x1150, 0x1138, 1, 0x1190, 0x1198, 1, 0x11E0);
+            map.LoadHeader();
+            map.metaTreeSelectedNodeIndex = 0;
+            map.MetaScanner();
+            map.calculateReflexiveInfo();
+            // 0x20 is the first field of the block at 0x20, 0x38 the first field of its second chunk
+            Assert.Equal(0x20, map.tagMetaReflexiveNestedParentOffset[1]);
+            Assert.Equal(0, map.tagMetaReflexiveNestedOffset[2]);
+            // tag 1's pointer at 0x11E0 lands on tag 2's first byte
+            ScannedReflexives fromTag1 = (ScannedReflexives)map.TagLoader()[2];
+            Assert.Equal(@"levels\tag2", fromTag1.endingTag);
+            Assert.Equal(32F, fromTag1.reflexivesChunkSize);
+        }
     }
 }
