@@ -79,12 +79,16 @@ namespace Halos_Bane.Tests
         /// two pointers to 0x40 at the same place in its two chunks, and a pointer into tag 1 at 0x10. In tag 1:
         /// a pointer at 0x14, inside what tag 0 reaches, and one at 0x04, outside it.
         /// </summary>
-        static Map OpenSampleMap()
+        static readonly int[] sampleFields = { 0x1104, 2, 0x1110, 0x1114, 1, 0x1140, 0x112C, 1, 0x1140, 0x1134, 1, 0x1190,
+            0x1184, 1, 0x11C0, 0x1194, 1, 0x11B0 };
+
+        /// <summary>
+        /// Opens a map of tags 0 (0x80), 1 (0x60) and 2 (0x20) holding the given fields, with tag 0 selected
+        /// </summary>
+        static Map OpenMap(params int[] fields)
         {
             Map map = new Map();
-            map.FilePath = WriteMap(new int[] { 0x80, 0x60, 0x20 },
-                0x1104, 2, 0x1110, 0x1114, 1, 0x1140, 0x112C, 1, 0x1140, 0x1134, 1, 0x1190,
-                0x1184, 1, 0x11C0, 0x1194, 1, 0x11B0);
+            map.FilePath = WriteMap(new int[] { 0x80, 0x60, 0x20 }, fields);
             map.LoadHeader();
             map.metaTreeSelectedNodeIndex = 0;
             map.metaTreeSelectedNodeTagTypeIndex = 0;
@@ -94,7 +98,7 @@ namespace Halos_Bane.Tests
         [Fact]
         public void OpenMapReadsHeaderClassesPathsAndTagIndex()
         {
-            Map map = OpenSampleMap();
+            Map map = OpenMap(sampleFields);
             Assert.Equal(0x1200, map.fileSize);
             Assert.Equal("testmap", map.mapName.TrimEnd('\0'));
             Assert.Equal(new string[] { "bipd", "weap" }, map.tagClass);
@@ -107,7 +111,7 @@ namespace Halos_Bane.Tests
         [Fact]
         public void SelectedTagListsItsReflexivesAndFollowsInterflexive()
         {
-            Map map = OpenSampleMap();
+            Map map = OpenMap(sampleFields);
             map.MetaScanner();
             map.calculateReflexiveInfo();
             Assert.Equal(new object[] { 0x04, 0x14, 0x2C, 0x34 }, map.tagMetaReflexiveOffset.ToArray());
@@ -123,7 +127,7 @@ namespace Halos_Bane.Tests
         [Fact]
         public void SaveMetaWritesReflexivesReachedFromSelectedTag()
         {
-            Map map = OpenSampleMap();
+            Map map = OpenMap(sampleFields);
             map.saveMetaFilePath = Path.GetTempFileName();
             map.SaveMeta(map.TagLoader());
             string[] rows = File.ReadAllLines(map.saveMetaFilePath);
@@ -140,11 +144,7 @@ namespace Halos_Bane.Tests
         [Fact]
         public void PointersOnABoundaryBelongToTheTagBlockOrChunkStartingThere()
         {
-            Map map = new Map();
-            map.FilePath = WriteMap(new int[] { 0x80, 0x60, 0x20 },
-                0x1108, 2, 0x1120, 0x1120, 1, 0x1150, 0x1138, 1, 0x1190, 0x1198, 1, 0x11E0);
-            map.LoadHeader();
-            map.metaTreeSelectedNodeIndex = 0;
+            Map map = OpenMap(0x1108, 2, 0x1120, 0x1120, 1, 0x1150, 0x1138, 1, 0x1190, 0x1198, 1, 0x11E0);
             map.MetaScanner();
             map.calculateReflexiveInfo();
             // 0x20 is the first field of the block at 0x20, 0x38 the first field of its second chunk
