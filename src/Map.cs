@@ -325,11 +325,12 @@ namespace Halos_Bane
             int tagIndex;
             int reflexivesCounter;
             ArrayList x = new ArrayList();
+            x.Add(metaTreeSelectedNodeIndex);
             int discriminator = 1;
             // Scanning a newly reached tag can add pointers that lead into further tags, so passes
-            // repeat until one finds nothing to resolve. Setting the tester to 0 marks an entry as
-            // resolved. The count is taken at the start of each pass, so entries added during a
-            // pass are checked in the next one.
+            // repeat until one resolves nothing. Setting the tester to 0 marks an entry as
+            // resolved; an entry whose target lies in no tag stays unresolved. The count is taken
+            // at the start of each pass, so entries added during a pass are checked in the next one.
             while (discriminator != 0)
             {
                 discriminator = 0;
@@ -338,7 +339,6 @@ namespace Halos_Bane
                 for (reflexiveIndex = 0; reflexiveIndex < reflexivesCounter; reflexiveIndex++)
                     if (((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesInterflexiveTester < 0 | ((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesInterflexiveTester >= tagIndexTagSize[((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesStartingTagIndexIndexer])
                     {
-                        discriminator = 1;
                         for (tagIndex = 0; tagIndex < metaCount; tagIndex++)
                         {
                             if (((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesTranslatedOffset >= tagIndexTagOffset[tagIndex] && ((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesTranslatedOffset < tagIndexTagOffset[tagIndex] + tagIndexTagSize[tagIndex])
@@ -347,8 +347,9 @@ namespace Halos_Bane
                                 TempReflexives.endingTag = tagFilePaths[tagIndex];
                                 TempReflexives.reflexivesEndingTagIndexIndexer = tagIndex;
                                 TempReflexives.reflexivesInterflexiveTester = 0;
+                                discriminator = 1;
                                 TempReflexives.reflexivesTranslatedOffsetInTag = TempReflexives.reflexivesTranslatedOffset - tagIndexTagOffset[tagIndex];
-                                // x keeps each tag from being scanned and appended more than once.
+                                // x keeps each tag, the selected one included, from being scanned and appended more than once.
                                 if (x.IndexOf(tagIndex) == -1)
                                     reflexivesIC.AddRange(TagScanner(tagIndex));
                                 x.Add(tagIndex);

@@ -1,4 +1,6 @@
+using System.Collections;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Halos_Bane.Tests
@@ -139,6 +141,13 @@ namespace Halos_Bane.Tests
             Assert.Equal(new string[] { "4356", "4372", "4404", "4500" }, offsets);
             Assert.Equal(@"2         | 4404      | 52           | 1         | 4496             | 16                      | 32        | 12          | 4368                    | 16                             | 4356         | 4                   | 4528         | 48                  | levels\tag0    |    levels\tag1", rows[3]);
             Assert.Equal(@"3         | 4500      | 20           | 1         | 4528             | 48                      | 16        | 4           | 4496                    | 16                             | 4404         | -76                 | 4544         | 64                  | levels\tag1    |    levels\tag1", rows[4]);
+
+            // tag 1 points back into tag 0, and tag 0 into the gap that a shorter tag 1 leaves before tag 2
+            Map backAndGap = OpenMap(0x1104, 1, 0x1190, 0x1184, 1, 0x1110, 0x1114, 1, 0x11D0);
+            backAndGap.tagIndexTagSize[1] = 0x40;
+            Task<ArrayList> loading = Task.Run(() => backAndGap.TagLoader());
+            Assert.True(loading.Wait(10000), "TagLoader never returns");
+            Assert.Equal(2, loading.Result.Count);
         }
 
         [Fact]
