@@ -277,10 +277,10 @@ namespace Halos_Bane
             int chunkCount;
             int testDWORD;
             int translatedOffset;
-            // The scan steps 4 bytes at a time but reads 8 bytes each time, so it stops two dwords
-            // short of the tag end. For example, a 100-byte tag gives 23 positions, and the last
-            // one, at 96, reads through byte 100 and no further.
-            for (Counter1 = 0; Counter1 < tagIndexTagSize[tagToScan] / 4 - 2; Counter1++)
+            // The scan steps 4 bytes at a time but reads 8 bytes each time, so its last position
+            // is two dwords short of the tag end. For example, a 100-byte tag gives 24 positions,
+            // and the last one, at 92, reads through byte 100 and no further.
+            for (Counter1 = 0; Counter1 < tagIndexTagSize[tagToScan] / 4 - 1; Counter1++)
             {
                 readTagDataSmiley.BaseStream.Seek(tagIndexTagOffset[tagToScan] + Counter1 * 4, SeekOrigin.Begin);
                 // A candidate is a 16-bit count, a 16-bit zero and a 32-bit pointer. The count
@@ -557,7 +557,7 @@ namespace Halos_Bane
             int chunkCount;
             int testDWORD;
             int translatedOffset;
-            for (Counter1 = 0; Counter1 < tagIndexTagSize[metaTreeSelectedNodeIndex] / 4 - 2; Counter1++)
+            for (Counter1 = 0; Counter1 < tagIndexTagSize[metaTreeSelectedNodeIndex] / 4 - 1; Counter1++)
             {
                 readTagDataSmiley.BaseStream.Seek(tagIndexTagOffset[metaTreeSelectedNodeIndex] + Counter1 * 4, SeekOrigin.Begin);
                 chunkCount = readTagDataSmiley.ReadInt16();
@@ -675,7 +675,7 @@ namespace Halos_Bane
             int testDWORD;
             int translatedOffset;
             int metaStartPlusIndexOffset = indexOffset + metaStart;
-            for (Counter1 = 0; Counter1 < tagIndexTagSize[Counter2] / 4 - 2; Counter1++)
+            for (Counter1 = 0; Counter1 < tagIndexTagSize[Counter2] / 4 - 1; Counter1++)
             {
                 readTagDataSmiley.BaseStream.Seek(tagIndexTagOffset[Counter2] + Counter1 * 4, SeekOrigin.Begin);
                 chunkCount = readTagDataSmiley.ReadInt16();
