@@ -131,41 +131,41 @@ namespace Halos_Bane
             //start reading map data
             FileStream readMapData = new FileStream(FilePath, FileMode.Open, FileAccess.ReadWrite);
 
-            BinaryReader readMapDataSmiley = new BinaryReader(readMapData);
+            BinaryReader mapDataReader = new BinaryReader(readMapData);
 
             //go to file in map that is declared as the map size in decimal
-            readMapDataSmiley.BaseStream.Seek(0x8, SeekOrigin.Begin);
-            fileSize = readMapDataSmiley.ReadInt32();
+            mapDataReader.BaseStream.Seek(0x8, SeekOrigin.Begin);
+            fileSize = mapDataReader.ReadInt32();
 
             //add header offset
-            readMapDataSmiley.BaseStream.Seek(0x10, SeekOrigin.Begin);
-            indexOffset = readMapDataSmiley.ReadInt32();
-            metaStart = readMapDataSmiley.ReadInt32();
-            metaSize = readMapDataSmiley.ReadInt32();
-            combinedSize = readMapDataSmiley.ReadInt32();
+            mapDataReader.BaseStream.Seek(0x10, SeekOrigin.Begin);
+            indexOffset = mapDataReader.ReadInt32();
+            metaStart = mapDataReader.ReadInt32();
+            metaSize = mapDataReader.ReadInt32();
+            combinedSize = mapDataReader.ReadInt32();
 
 
             //this one has a name
-            readMapDataSmiley.BaseStream.Seek(0x158, SeekOrigin.Begin);
-            offsetToStrangeFileStrings = readMapDataSmiley.ReadInt32();
+            mapDataReader.BaseStream.Seek(0x158, SeekOrigin.Begin);
+            offsetToStrangeFileStrings = mapDataReader.ReadInt32();
 
 
 
-            readMapDataSmiley.BaseStream.Seek(0x198, SeekOrigin.Begin);
-            mapName = new string(readMapDataSmiley.ReadChars(36));
+            mapDataReader.BaseStream.Seek(0x198, SeekOrigin.Begin);
+            mapName = new string(mapDataReader.ReadChars(36));
 
             //this was the scenario path
-            scenarioPath = new string(readMapDataSmiley.ReadChars(64));
+            scenarioPath = new string(mapDataReader.ReadChars(64));
 
 
             //here be the file path things
-            readMapDataSmiley.BaseStream.Seek(0x2C0, SeekOrigin.Begin);
-            fileCount = readMapDataSmiley.ReadInt32();
-            fileTableOffset = readMapDataSmiley.ReadInt32();
-            fileTableSize = readMapDataSmiley.ReadInt32();
-            filesIndex = readMapDataSmiley.ReadInt32();
+            mapDataReader.BaseStream.Seek(0x2C0, SeekOrigin.Begin);
+            fileCount = mapDataReader.ReadInt32();
+            fileTableOffset = mapDataReader.ReadInt32();
+            fileTableSize = mapDataReader.ReadInt32();
+            filesIndex = mapDataReader.ReadInt32();
 
-            signature = readMapDataSmiley.ReadInt32();
+            signature = mapDataReader.ReadInt32();
 
             tagFilePaths = new string[fileCount];
 
@@ -177,36 +177,36 @@ namespace Halos_Bane
             {
                 // Index entries are 4 bytes apart, so two reads give this path's start and the
                 // start of the next path.
-                readMapDataSmiley.BaseStream.Seek(filesIndex + Counter1 * 4, SeekOrigin.Begin);
-                TableStartingOffset = readMapDataSmiley.ReadInt32();
-                TableEndingOffset = readMapDataSmiley.ReadInt32();
-                readMapDataSmiley.BaseStream.Seek(fileTableOffset + TableStartingOffset, SeekOrigin.Begin);
-                tagFilePaths[Counter1] = new string(readMapDataSmiley.ReadChars(TableEndingOffset - TableStartingOffset - 1));
+                mapDataReader.BaseStream.Seek(filesIndex + Counter1 * 4, SeekOrigin.Begin);
+                TableStartingOffset = mapDataReader.ReadInt32();
+                TableEndingOffset = mapDataReader.ReadInt32();
+                mapDataReader.BaseStream.Seek(fileTableOffset + TableStartingOffset, SeekOrigin.Begin);
+                tagFilePaths[Counter1] = new string(mapDataReader.ReadChars(TableEndingOffset - TableStartingOffset - 1));
             }
 
             // After the loop, TableEndingOffset holds the start of the last path, and
             // fileTableSize is its end.
-            readMapDataSmiley.BaseStream.Seek(fileTableOffset + TableEndingOffset, SeekOrigin.Begin);
-            tagFilePaths[fileCount - 1] = new string(readMapDataSmiley.ReadChars(fileTableSize - TableEndingOffset - 1));
+            mapDataReader.BaseStream.Seek(fileTableOffset + TableEndingOffset, SeekOrigin.Begin);
+            tagFilePaths[fileCount - 1] = new string(mapDataReader.ReadChars(fileTableSize - TableEndingOffset - 1));
 
-            readMapDataSmiley.BaseStream.Seek(indexOffset, SeekOrigin.Begin);
+            mapDataReader.BaseStream.Seek(indexOffset, SeekOrigin.Begin);
             // The pointer stored at indexOffset is meant to address the class table that begins 32
             // bytes later, so the difference is the amount to subtract from stored pointers. For
             // example, with indexOffset 0x1000 and a stored value of 0x80001020, the magic is
             // 0x80000000, and 0x80001020 minus it gives back 0x1020.
-            primaryMagic = readMapDataSmiley.ReadInt32() - (indexOffset + 32);
-            tagTypeCount = readMapDataSmiley.ReadInt32();
-            tagsOffset = readMapDataSmiley.ReadInt32() - primaryMagic; ;
+            primaryMagic = mapDataReader.ReadInt32() - (indexOffset + 32);
+            tagTypeCount = mapDataReader.ReadInt32();
+            tagsOffset = mapDataReader.ReadInt32() - primaryMagic; ;
 
 
-            readMapDataSmiley.BaseStream.Seek(indexOffset + 24, SeekOrigin.Begin);
-            metaCount = readMapDataSmiley.ReadInt32();
+            mapDataReader.BaseStream.Seek(indexOffset + 24, SeekOrigin.Begin);
+            metaCount = mapDataReader.ReadInt32();
 
-            readMapDataSmiley.BaseStream.Seek(tagsOffset + 8, SeekOrigin.Begin);
+            mapDataReader.BaseStream.Seek(tagsOffset + 8, SeekOrigin.Begin);
             // The first tag's stored meta pointer is taken to address indexOffset + metaStart.
             // Subtracting secondaryMagic from any stored meta pointer then gives a file offset.
             // Every tag offset and every scanned pointer below depends on this value.
-            secondaryMagic = readMapDataSmiley.ReadInt32() - (indexOffset + metaStart);
+            secondaryMagic = mapDataReader.ReadInt32() - (indexOffset + metaStart);
 
             //tag class array
             tagClass = new string[tagTypeCount];
@@ -214,8 +214,8 @@ namespace Halos_Bane
             {
                 // Class entries are 12 bytes long, starting 32 bytes after the index header. Their
                 // first 4 characters are stored reversed, so they are flipped to read in order.
-                readMapDataSmiley.BaseStream.Seek(indexOffset + 32 + Counter1 * 12, SeekOrigin.Begin);
-                TagReverser = (readMapDataSmiley.ReadChars(4));
+                mapDataReader.BaseStream.Seek(indexOffset + 32 + Counter1 * 12, SeekOrigin.Begin);
+                TagReverser = (mapDataReader.ReadChars(4));
                 Array.Reverse(TagReverser);
                 tagClass[Counter1] = new string(TagReverser);
             }
@@ -229,16 +229,16 @@ namespace Halos_Bane
                 // Tag index entries are 16 bytes: reversed class, ID, meta pointer, size. This
                 // table must be read after secondaryMagic is set, because the offsets depend on
                 // it.
-                readMapDataSmiley.BaseStream.Seek(tagsOffset + (Counter1 * 16), SeekOrigin.Begin);
-                TagReverser = (readMapDataSmiley.ReadChars(4));
+                mapDataReader.BaseStream.Seek(tagsOffset + (Counter1 * 16), SeekOrigin.Begin);
+                TagReverser = (mapDataReader.ReadChars(4));
                 Array.Reverse(TagReverser);
                 tagIndextagclass[Counter1] = new string(TagReverser);
-                tagIndexTagID[Counter1] = readMapDataSmiley.ReadInt32();
-                tagIndexTagOffset[Counter1] = (readMapDataSmiley.ReadInt32() - secondaryMagic);
-                tagIndexTagSize[Counter1] = readMapDataSmiley.ReadInt32();
+                tagIndexTagID[Counter1] = mapDataReader.ReadInt32();
+                tagIndexTagOffset[Counter1] = (mapDataReader.ReadInt32() - secondaryMagic);
+                tagIndexTagSize[Counter1] = mapDataReader.ReadInt32();
             }
 
-            readMapDataSmiley.Close();
+            mapDataReader.Close();
             readMapData.Close();
 
 
@@ -270,7 +270,7 @@ namespace Halos_Bane
             ArrayList Reflexives = new ArrayList();
 
             FileStream readTagData = new FileStream(FilePath, FileMode.Open, FileAccess.ReadWrite);
-            BinaryReader readTagDataSmiley = new BinaryReader(readTagData);
+            BinaryReader tagDataReader = new BinaryReader(readTagData);
 
             int ReflexivesCounter = 0;
             int metaStartPlusIndexOffset = indexOffset + metaStart;
@@ -282,13 +282,13 @@ namespace Halos_Bane
             // and the last one, at 92, reads through byte 100 and no further.
             for (Counter1 = 0; Counter1 < tagIndexTagSize[tagToScan] / 4 - 1; Counter1++)
             {
-                readTagDataSmiley.BaseStream.Seek(tagIndexTagOffset[tagToScan] + Counter1 * 4, SeekOrigin.Begin);
+                tagDataReader.BaseStream.Seek(tagIndexTagOffset[tagToScan] + Counter1 * 4, SeekOrigin.Begin);
                 // A candidate is a 16-bit count, a 16-bit zero and a 32-bit pointer. The count
                 // here is unsigned, 0 to 65535. MetaScanner and scanInterflexives read it signed,
                 // so they reject counts of 32768 and above.
-                chunkCount = readTagDataSmiley.ReadUInt16();
-                testDWORD = readTagDataSmiley.ReadInt16();
-                translatedOffset = (readTagDataSmiley.ReadInt32() - secondaryMagic);
+                chunkCount = tagDataReader.ReadUInt16();
+                testDWORD = tagDataReader.ReadInt16();
+                translatedOffset = (tagDataReader.ReadInt32() - secondaryMagic);
                 ScannedReflexives Reflexive;
                 // The pointer must land after the start of meta and before the end of the file,
                 // the pad must be zero, and the count must be positive. Because the count is
@@ -314,7 +314,7 @@ namespace Halos_Bane
                 }
             }
             Reflexives.TrimToSize();
-            readTagDataSmiley.Close();
+            tagDataReader.Close();
             readTagData.Close();
             return Reflexives;
         }
@@ -551,7 +551,7 @@ namespace Halos_Bane
             tagMetaReflexiveChunkCount.Clear();
 
             FileStream readTagData = new FileStream(FilePath, FileMode.Open, FileAccess.ReadWrite);
-            BinaryReader readTagDataSmiley = new BinaryReader(readTagData);
+            BinaryReader tagDataReader = new BinaryReader(readTagData);
 
             int metaStartPlusIndexOffset = indexOffset + metaStart;
             int chunkCount;
@@ -559,10 +559,10 @@ namespace Halos_Bane
             int translatedOffset;
             for (Counter1 = 0; Counter1 < tagIndexTagSize[metaTreeSelectedNodeIndex] / 4 - 1; Counter1++)
             {
-                readTagDataSmiley.BaseStream.Seek(tagIndexTagOffset[metaTreeSelectedNodeIndex] + Counter1 * 4, SeekOrigin.Begin);
-                chunkCount = readTagDataSmiley.ReadInt16();
-                testDWORD = readTagDataSmiley.ReadInt16();
-                translatedOffset = (readTagDataSmiley.ReadInt32() - secondaryMagic);
+                tagDataReader.BaseStream.Seek(tagIndexTagOffset[metaTreeSelectedNodeIndex] + Counter1 * 4, SeekOrigin.Begin);
+                chunkCount = tagDataReader.ReadInt16();
+                testDWORD = tagDataReader.ReadInt16();
+                translatedOffset = (tagDataReader.ReadInt32() - secondaryMagic);
                 if (translatedOffset > metaStartPlusIndexOffset && translatedOffset < fileSize && testDWORD == 0 && chunkCount > 0)
                 {
                     tagMetaReflexiveChunkCount.Add(chunkCount);
@@ -574,7 +574,7 @@ namespace Halos_Bane
             tagMetaReflexiveChunkCount.TrimToSize();
             tagMetaReflexiveOffset.TrimToSize();
             tagMetaReflexiveTranslatedOffset.TrimToSize();
-            readTagDataSmiley.Close();
+            tagDataReader.Close();
             readTagData.Close();
         }
         public void calculateReflexiveInfo()
@@ -670,17 +670,17 @@ namespace Halos_Bane
                 }
 
             FileStream readTagData = new FileStream(FilePath, FileMode.Open, FileAccess.ReadWrite);
-            BinaryReader readTagDataSmiley = new BinaryReader(readTagData);
+            BinaryReader tagDataReader = new BinaryReader(readTagData);
             int chunkCount;
             int testDWORD;
             int translatedOffset;
             int metaStartPlusIndexOffset = indexOffset + metaStart;
             for (Counter1 = 0; Counter1 < tagIndexTagSize[Counter2] / 4 - 1; Counter1++)
             {
-                readTagDataSmiley.BaseStream.Seek(tagIndexTagOffset[Counter2] + Counter1 * 4, SeekOrigin.Begin);
-                chunkCount = readTagDataSmiley.ReadInt16();
-                testDWORD = readTagDataSmiley.ReadInt16();
-                translatedOffset = (readTagDataSmiley.ReadInt32() - secondaryMagic);
+                tagDataReader.BaseStream.Seek(tagIndexTagOffset[Counter2] + Counter1 * 4, SeekOrigin.Begin);
+                chunkCount = tagDataReader.ReadInt16();
+                testDWORD = tagDataReader.ReadInt16();
+                translatedOffset = (tagDataReader.ReadInt32() - secondaryMagic);
                 if (testDWORD == 0 & chunkCount > 0 & translatedOffset > metaStartPlusIndexOffset & translatedOffset < fileSize)
                 {
                     interflexivesTraslatedOffset.Add(translatedOffset - tagIndexTagOffset[Counter2]);
@@ -694,7 +694,7 @@ namespace Halos_Bane
             interflexivesOffset.TrimToSize();
             interflexivesChunkCount.TrimToSize();
 
-            readTagDataSmiley.Close();
+            tagDataReader.Close();
             readTagData.Close();
             // The end is the nearest target in that tag past the entry point, or the tag size when
             // there is none.
@@ -716,10 +716,10 @@ namespace Halos_Bane
         {
             // The report is pipe-separated, with the columns padded to line up under the header.
             // The file is overwritten if it already exists.
-            StreamWriter testtools = File.CreateText(saveMetaFilePath);
-            testtools.WriteLine("Reflexive#| Offset    | Offset in Tag| ChunkCount| Translated Offset| Translated Offset In Tag| Chunk Size| NestedOffset| Parent Translated offset| Parent Translated Offset In tag| Parent Offset| Parent Offset In tag| Ending Offset|Ending Offset In Tag |   Starting Tag   |   Ending Tag");
+            StreamWriter saveMetaWriter = File.CreateText(saveMetaFilePath);
+            saveMetaWriter.WriteLine("Reflexive#| Offset    | Offset in Tag| ChunkCount| Translated Offset| Translated Offset In Tag| Chunk Size| NestedOffset| Parent Translated offset| Parent Translated Offset In tag| Parent Offset| Parent Offset In tag| Ending Offset|Ending Offset In Tag |   Starting Tag   |   Ending Tag");
             for (Counter1 = 0; Counter1 < reflexives.Count; Counter1++)
-                testtools.WriteLine(Counter1.ToString().PadRight(10, ' ') + "| " +
+                saveMetaWriter.WriteLine(Counter1.ToString().PadRight(10, ' ') + "| " +
                     ((ScannedReflexives)reflexives[Counter1]).reflexivesOffset.ToString().PadRight(10, ' ') + "| " +
                     ((ScannedReflexives)reflexives[Counter1]).reflexivesOffsetInTag.ToString().PadRight(13, ' ') + "| " +
                     ((ScannedReflexives)reflexives[Counter1]).reflexivesChunkCount.ToString().PadRight(10, ' ') + "| " +
@@ -735,7 +735,7 @@ namespace Halos_Bane
                     ((ScannedReflexives)reflexives[Counter1]).reflexivesEndingOffsetInTag.ToString().PadRight(20, ' ') + "| " +
                     ((ScannedReflexives)reflexives[Counter1]).startingTag +
                     "    |    " + ((ScannedReflexives)reflexives[Counter1]).endingTag);
-            testtools.Close();
+            saveMetaWriter.Close();
         }
     }
 }
