@@ -318,48 +318,48 @@ namespace Halos_Bane
             readTagData.Close();
             return Reflexives;
         }
-        private ArrayList interflexiveChecker(ArrayList reflexivesIC)
+        private ArrayList interflexiveChecker(ArrayList reflexives)
         {
             //This is where all the Interflexives are added
             int reflexiveIndex;
             int tagIndex;
             int reflexivesCounter;
-            ArrayList x = new ArrayList();
-            x.Add(metaTreeSelectedNodeIndex);
-            int discriminator = 1;
+            ArrayList scannedTags = new ArrayList();
+            scannedTags.Add(metaTreeSelectedNodeIndex);
+            int resolvedInPass = 1;
             // Scanning a newly reached tag can add pointers that lead into further tags, so passes
             // repeat until one resolves nothing. Setting the tester to 0 marks an entry as
             // resolved; an entry whose target lies in no tag stays unresolved. The count is taken
             // at the start of each pass, so entries added during a pass are checked in the next one.
-            while (discriminator != 0)
+            while (resolvedInPass != 0)
             {
-                discriminator = 0;
+                resolvedInPass = 0;
                 ScannedReflexives TempReflexives = new ScannedReflexives();
-                reflexivesCounter = reflexivesIC.Count;
+                reflexivesCounter = reflexives.Count;
                 for (reflexiveIndex = 0; reflexiveIndex < reflexivesCounter; reflexiveIndex++)
-                    if (((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesInterflexiveTester < 0 | ((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesInterflexiveTester >= tagIndexTagSize[((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesStartingTagIndexIndexer])
+                    if (((ScannedReflexives)reflexives[reflexiveIndex]).reflexivesInterflexiveTester < 0 | ((ScannedReflexives)reflexives[reflexiveIndex]).reflexivesInterflexiveTester >= tagIndexTagSize[((ScannedReflexives)reflexives[reflexiveIndex]).reflexivesStartingTagIndexIndexer])
                     {
                         for (tagIndex = 0; tagIndex < metaCount; tagIndex++)
                         {
-                            if (((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesTranslatedOffset >= tagIndexTagOffset[tagIndex] && ((ScannedReflexives)reflexivesIC[reflexiveIndex]).reflexivesTranslatedOffset < tagIndexTagOffset[tagIndex] + tagIndexTagSize[tagIndex])
+                            if (((ScannedReflexives)reflexives[reflexiveIndex]).reflexivesTranslatedOffset >= tagIndexTagOffset[tagIndex] && ((ScannedReflexives)reflexives[reflexiveIndex]).reflexivesTranslatedOffset < tagIndexTagOffset[tagIndex] + tagIndexTagSize[tagIndex])
                             {
-                                TempReflexives = (ScannedReflexives)(reflexivesIC[reflexiveIndex]);
+                                TempReflexives = (ScannedReflexives)(reflexives[reflexiveIndex]);
                                 TempReflexives.endingTag = tagFilePaths[tagIndex];
                                 TempReflexives.reflexivesEndingTagIndexIndexer = tagIndex;
                                 TempReflexives.reflexivesInterflexiveTester = 0;
-                                discriminator = 1;
+                                resolvedInPass = 1;
                                 TempReflexives.reflexivesTranslatedOffsetInTag = TempReflexives.reflexivesTranslatedOffset - tagIndexTagOffset[tagIndex];
-                                // x keeps each tag, the selected one included, from being scanned and appended more than once.
-                                if (x.IndexOf(tagIndex) == -1)
-                                    reflexivesIC.AddRange(TagScanner(tagIndex));
-                                x.Add(tagIndex);
-                                reflexivesIC[reflexiveIndex] = TempReflexives;
+                                // scannedTags keeps each tag, the selected one included, from being scanned and appended more than once.
+                                if (scannedTags.IndexOf(tagIndex) == -1)
+                                    reflexives.AddRange(TagScanner(tagIndex));
+                                scannedTags.Add(tagIndex);
+                                reflexives[reflexiveIndex] = TempReflexives;
                             }
                         }
                     }
             }
-            reflexivesIC.TrimToSize();
-            return reflexivesIC;
+            reflexives.TrimToSize();
+            return reflexives;
         }
         /// <summary>
         /// Calculates the ending offset for every reflexive, see landing site comments for more details on how it works
@@ -475,37 +475,37 @@ namespace Halos_Bane
             // This keeps the arrays found directly in the selected tag, then repeatedly pulls in
             // any array whose pointer sits inside a kept array's range until nothing changes. The
             // returned list holds only those; the rest are dropped.
-            ArrayList thatWhichIsDiscarded = new ArrayList(0);
+            ArrayList reachedReflexives = new ArrayList(0);
             for (Counter1 = 0; Counter1 < reflexives.Count; Counter1++)
                 if (((ScannedReflexives)reflexives[Counter1]).reflexivesStartingTagIndexIndexer == metaTreeSelectedNodeIndex)
                 {
-                    thatWhichIsDiscarded.Add(reflexives[Counter1]);
+                    reachedReflexives.Add(reflexives[Counter1]);
                     reflexives.RemoveAt(Counter1);
                     reflexives.TrimToSize();
                     // Stepping back after RemoveAt stops the loop from skipping the entry that
                     // moves into the freed slot.
                     Counter1--;
                 }
-            thatWhichIsDiscarded.TrimToSize();
-            bool runurr = true;
-            while (runurr)
+            reachedReflexives.TrimToSize();
+            bool reflexiveReached = true;
+            while (reflexiveReached)
             {
-                runurr = false;
-                for (Counter2 = 0; Counter2 < thatWhichIsDiscarded.Count; Counter2++)
+                reflexiveReached = false;
+                for (Counter2 = 0; Counter2 < reachedReflexives.Count; Counter2++)
                 {
 
                     for (Counter1 = 0; Counter1 < reflexives.Count; Counter1++)
-                        if (((ScannedReflexives)reflexives[Counter1]).reflexivesOffset >= ((ScannedReflexives)thatWhichIsDiscarded[Counter2]).reflexivesTranslatedOffset &
-                            ((ScannedReflexives)reflexives[Counter1]).reflexivesOffset < ((ScannedReflexives)thatWhichIsDiscarded[Counter2]).reflexivesEndingOffset)
+                        if (((ScannedReflexives)reflexives[Counter1]).reflexivesOffset >= ((ScannedReflexives)reachedReflexives[Counter2]).reflexivesTranslatedOffset &
+                            ((ScannedReflexives)reflexives[Counter1]).reflexivesOffset < ((ScannedReflexives)reachedReflexives[Counter2]).reflexivesEndingOffset)
                         {
-                            thatWhichIsDiscarded.Add(reflexives[Counter1]);
+                            reachedReflexives.Add(reflexives[Counter1]);
                             reflexives.RemoveAt(Counter1);
                             Counter1--;
-                            runurr = true;
+                            reflexiveReached = true;
                         }
                 }
             }
-            return thatWhichIsDiscarded;
+            return reachedReflexives;
         }
         /// <summary>
         /// Two entries count as the same when they share a nested offset and a parent offset.
@@ -516,22 +516,22 @@ namespace Halos_Bane
         {
             /*Now we remove reflexives that are exactly the same*/
             int ReflexivesCounter = reflexives.Count;
-            float temp1Single;
-            int temp1Int;
-            bool vroom = true;
-            while (vroom)
+            float nestedOffset;
+            int parentOffset;
+            bool duplicateRemoved = true;
+            while (duplicateRemoved)
             {
-                vroom = false;
+                duplicateRemoved = false;
                 for (Counter1 = 0; Counter1 < ReflexivesCounter; Counter1++)
                 {
-                    temp1Single = ((ScannedReflexives)reflexives[Counter1]).reflexivesNestedOffset;
-                    temp1Int = ((ScannedReflexives)reflexives[Counter1]).reflexivesParentOffset;
+                    nestedOffset = ((ScannedReflexives)reflexives[Counter1]).reflexivesNestedOffset;
+                    parentOffset = ((ScannedReflexives)reflexives[Counter1]).reflexivesParentOffset;
                     for (Counter2 = 0; Counter2 < ReflexivesCounter; Counter2++)
-                        if (((ScannedReflexives)reflexives[Counter2]).reflexivesNestedOffset == temp1Single &&
-                            ((ScannedReflexives)reflexives[Counter2]).reflexivesParentOffset == temp1Int &&
+                        if (((ScannedReflexives)reflexives[Counter2]).reflexivesNestedOffset == nestedOffset &&
+                            ((ScannedReflexives)reflexives[Counter2]).reflexivesParentOffset == parentOffset &&
                              Counter2 != Counter1 && ((ScannedReflexives)reflexives[Counter2]).reflexivesParentOffsetInTag != 0)
                         {
-                            vroom = true;
+                            duplicateRemoved = true;
                             reflexives.RemoveAt(Counter2);
                             ReflexivesCounter--;
                         }
@@ -593,13 +593,13 @@ namespace Halos_Bane
                 tagMetaReflexiveTag.Add("Reflexive");
                 // The next target is the smallest non-negative target greater than this one,
                 // capped at the tag size. Targets outside the tag are left to scanInterflexives.
-                int temp1Int = tagIndexTagSize[metaTreeSelectedNodeIndex];
+                int nextTranslatedOffset = tagIndexTagSize[metaTreeSelectedNodeIndex];
                 for (Counter2 = 0; Counter2 < tagMetaReflexiveOffset.Count; Counter2++)
                     if (0 <= Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]) &
                         Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter1]) < Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]) &
-                        Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]) < temp1Int)
-                        temp1Int = Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]);
-                tagMetaReflexiveNextTranslatedOffset.Add(temp1Int);
+                        Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]) < nextTranslatedOffset)
+                        nextTranslatedOffset = Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]);
+                tagMetaReflexiveNextTranslatedOffset.Add(nextTranslatedOffset);
             }
             tagMetaReflexiveNextTranslatedOffset.TrimToSize();
             tagMetaReflexiveTag.TrimToSize();
@@ -609,12 +609,12 @@ namespace Halos_Bane
             {
                 // The parent is the largest target at or below this pointer's position, or 0
                 // when there is none.
-                int temp1Int = 0;
+                int parentOffset = 0;
                 for (Counter2 = 0; Counter2 < tagMetaReflexiveOffset.Count; Counter2++)
                     if (Convert.ToInt32(tagMetaReflexiveOffset[Counter1]) >= Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]) &
-                        Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]) > temp1Int)
-                        temp1Int = Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]);
-                tagMetaReflexiveNestedParentOffset.Add(temp1Int);
+                        Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]) > parentOffset)
+                        parentOffset = Convert.ToInt32(tagMetaReflexiveTranslatedOffset[Counter2]);
+                tagMetaReflexiveNestedParentOffset.Add(parentOffset);
             }
             tagMetaReflexiveNestedParentOffset.TrimToSize();
 
@@ -630,13 +630,13 @@ namespace Halos_Bane
             tagMetaReflexiveChunkOffsets.Sort();
             for (Counter1 = 0; Counter1 < tagMetaReflexiveOffset.Count; Counter1++)
             {
-                int temp1Int = 0;
+                int nestedOffset = 0;
                 // The chunk starts are sorted ascending, so the last match is the closest start
                 // at or below the pointer, and the result is the distance from that start.
                 for (Counter2 = 0; Counter2 < tagMetaReflexiveChunkOffsets.Count; Counter2++)
                     if (Convert.ToInt32(tagMetaReflexiveOffset[Counter1]) >= Convert.ToInt32(tagMetaReflexiveChunkOffsets[Counter2]))
-                        temp1Int = Convert.ToInt32(tagMetaReflexiveOffset[Counter1]) - Convert.ToInt32(tagMetaReflexiveChunkOffsets[Counter2]);
-                tagMetaReflexiveNestedOffset.Add(temp1Int);
+                        nestedOffset = Convert.ToInt32(tagMetaReflexiveOffset[Counter1]) - Convert.ToInt32(tagMetaReflexiveChunkOffsets[Counter2]);
+                tagMetaReflexiveNestedOffset.Add(nestedOffset);
             }
             tagMetaReflexiveNestedOffset.TrimToSize();
 
@@ -656,17 +656,17 @@ namespace Halos_Bane
             interflexivesOffset.Clear();
             interflexivesChunkCount.Clear();
 
-            int Counter1Exclusive = 0;
-            int Counter2 = 0;
+            int interflexiveOffsetInTag = 0;
+            int containingTag = 0;
 
             // This finds the tag that holds the absolute target and records the target's position
-            // inside it. If no tag matches, Counter2 stays 0 and tag 0 is scanned.
+            // inside it. If no tag matches, containingTag stays 0 and tag 0 is scanned.
             for (Counter1 = 0; Counter1 < metaCount; Counter1++)
                 if (interflexiveOriginalOffset + tagIndexTagOffset[metaTreeSelectedNodeIndex] >= tagIndexTagOffset[Counter1] &
                     interflexiveOriginalOffset + tagIndexTagOffset[metaTreeSelectedNodeIndex] < tagIndexTagOffset[Counter1] + tagIndexTagSize[Counter1])
                 {
-                    Counter1Exclusive = interflexiveOriginalOffset + tagIndexTagOffset[metaTreeSelectedNodeIndex] - tagIndexTagOffset[Counter1];
-                    Counter2 = Counter1;
+                    interflexiveOffsetInTag = interflexiveOriginalOffset + tagIndexTagOffset[metaTreeSelectedNodeIndex] - tagIndexTagOffset[Counter1];
+                    containingTag = Counter1;
                 }
 
             FileStream readTagData = new FileStream(FilePath, FileMode.Open, FileAccess.ReadWrite);
@@ -675,15 +675,15 @@ namespace Halos_Bane
             int testDWORD;
             int translatedOffset;
             int metaStartPlusIndexOffset = indexOffset + metaStart;
-            for (Counter1 = 0; Counter1 < tagIndexTagSize[Counter2] / 4 - 1; Counter1++)
+            for (Counter1 = 0; Counter1 < tagIndexTagSize[containingTag] / 4 - 1; Counter1++)
             {
-                tagDataReader.BaseStream.Seek(tagIndexTagOffset[Counter2] + Counter1 * 4, SeekOrigin.Begin);
+                tagDataReader.BaseStream.Seek(tagIndexTagOffset[containingTag] + Counter1 * 4, SeekOrigin.Begin);
                 chunkCount = tagDataReader.ReadInt16();
                 testDWORD = tagDataReader.ReadInt16();
                 translatedOffset = (tagDataReader.ReadInt32() - secondaryMagic);
                 if (testDWORD == 0 & chunkCount > 0 & translatedOffset > metaStartPlusIndexOffset & translatedOffset < fileSize)
                 {
-                    interflexivesTraslatedOffset.Add(translatedOffset - tagIndexTagOffset[Counter2]);
+                    interflexivesTraslatedOffset.Add(translatedOffset - tagIndexTagOffset[containingTag]);
                     interflexivesChunkCount.Add(chunkCount);
                     interflexivesOffset.Add(Counter1 * 4);
                 }
@@ -698,19 +698,19 @@ namespace Halos_Bane
             readTagData.Close();
             // The end is the nearest target in that tag past the entry point, or the tag size when
             // there is none.
-            int endingIn = tagIndexTagSize[Counter2];
+            int endingIn = tagIndexTagSize[containingTag];
             if (interflexivesTraslatedOffset.Count != 0)
             {
                 for (Counter1 = 0; Counter1 < interflexivesTraslatedOffset.Count; Counter1++)
-                    if (Counter1Exclusive < Convert.ToInt32(interflexivesTraslatedOffset[Counter1]) &
+                    if (interflexiveOffsetInTag < Convert.ToInt32(interflexivesTraslatedOffset[Counter1]) &
                         Convert.ToInt32(interflexivesTraslatedOffset[Counter1]) < endingIn)
                         endingIn = Convert.ToInt32(interflexivesTraslatedOffset[Counter1]);
             }
             /*     Final stages     */
-            tagMetaReflexiveTranslatedOffset[arrayListIndex] = Counter1Exclusive;
-            tagMetaReflexiveChunkSize[arrayListIndex] = (endingIn - Counter1Exclusive) / Convert.ToInt32(tagMetaReflexiveChunkCount[arrayListIndex]);
+            tagMetaReflexiveTranslatedOffset[arrayListIndex] = interflexiveOffsetInTag;
+            tagMetaReflexiveChunkSize[arrayListIndex] = (endingIn - interflexiveOffsetInTag) / Convert.ToInt32(tagMetaReflexiveChunkCount[arrayListIndex]);
             tagMetaReflexiveNextTranslatedOffset[arrayListIndex] = endingIn;
-            tagMetaReflexiveTag[arrayListIndex] = "Interflexive| " + tagFilePaths[Counter2];
+            tagMetaReflexiveTag[arrayListIndex] = "Interflexive| " + tagFilePaths[containingTag];
         }
         public void SaveMeta(ArrayList reflexives)
         {
