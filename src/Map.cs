@@ -120,7 +120,7 @@ namespace Halos_Bane
         private char[] TagReverser;
         private int Counter1;
         private int Counter2;
-        private ArrayList interflexivesTraslatedOffset = new ArrayList();
+        private ArrayList interflexivesTranslatedOffset = new ArrayList();
         private ArrayList interflexivesOffset = new ArrayList();
         private ArrayList interflexivesChunkCount = new ArrayList();
         public string saveMetaFilePath;
@@ -652,7 +652,7 @@ namespace Halos_Bane
         private void scanInterflexives(int interflexiveOriginalOffset, int arrayListIndex)
         {
 
-            interflexivesTraslatedOffset.Clear();
+            interflexivesTranslatedOffset.Clear();
             interflexivesOffset.Clear();
             interflexivesChunkCount.Clear();
 
@@ -683,14 +683,14 @@ namespace Halos_Bane
                 translatedOffset = (tagDataReader.ReadInt32() - secondaryMagic);
                 if (testDWORD == 0 & chunkCount > 0 & translatedOffset > metaStartPlusIndexOffset & translatedOffset < fileSize)
                 {
-                    interflexivesTraslatedOffset.Add(translatedOffset - tagIndexTagOffset[containingTag]);
+                    interflexivesTranslatedOffset.Add(translatedOffset - tagIndexTagOffset[containingTag]);
                     interflexivesChunkCount.Add(chunkCount);
                     interflexivesOffset.Add(Counter1 * 4);
                 }
             }
 
 
-            interflexivesTraslatedOffset.TrimToSize();
+            interflexivesTranslatedOffset.TrimToSize();
             interflexivesOffset.TrimToSize();
             interflexivesChunkCount.TrimToSize();
 
@@ -699,12 +699,12 @@ namespace Halos_Bane
             // The end is the nearest target in that tag past the entry point, or the tag size when
             // there is none.
             int endingIn = tagIndexTagSize[containingTag];
-            if (interflexivesTraslatedOffset.Count != 0)
+            if (interflexivesTranslatedOffset.Count != 0)
             {
-                for (Counter1 = 0; Counter1 < interflexivesTraslatedOffset.Count; Counter1++)
-                    if (interflexiveOffsetInTag < Convert.ToInt32(interflexivesTraslatedOffset[Counter1]) &
-                        Convert.ToInt32(interflexivesTraslatedOffset[Counter1]) < endingIn)
-                        endingIn = Convert.ToInt32(interflexivesTraslatedOffset[Counter1]);
+                for (Counter1 = 0; Counter1 < interflexivesTranslatedOffset.Count; Counter1++)
+                    if (interflexiveOffsetInTag < Convert.ToInt32(interflexivesTranslatedOffset[Counter1]) &
+                        Convert.ToInt32(interflexivesTranslatedOffset[Counter1]) < endingIn)
+                        endingIn = Convert.ToInt32(interflexivesTranslatedOffset[Counter1]);
             }
             /*     Final stages     */
             tagMetaReflexiveTranslatedOffset[arrayListIndex] = interflexiveOffsetInTag;
