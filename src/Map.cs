@@ -1,6 +1,4 @@
 using System;
-using System.Drawing;
-using System.Windows.Forms;
 using System.IO;
 using System.Collections;
 
@@ -196,7 +194,7 @@ namespace Halos_Bane
             // 0x80000000, and 0x80001020 minus it gives back 0x1020.
             primaryMagic = mapDataReader.ReadInt32() - (indexOffset + 32);
             tagTypeCount = mapDataReader.ReadInt32();
-            tagsOffset = mapDataReader.ReadInt32() - primaryMagic; ;
+            tagsOffset = mapDataReader.ReadInt32() - primaryMagic;
 
 
             mapDataReader.BaseStream.Seek(indexOffset + 24, SeekOrigin.Begin);
@@ -215,7 +213,7 @@ namespace Halos_Bane
                 // Class entries are 12 bytes long, starting 32 bytes after the index header. Their
                 // first 4 characters are stored reversed, so they are flipped to read in order.
                 mapDataReader.BaseStream.Seek(indexOffset + 32 + Counter1 * 12, SeekOrigin.Begin);
-                TagReverser = (mapDataReader.ReadChars(4));
+                TagReverser = mapDataReader.ReadChars(4);
                 Array.Reverse(TagReverser);
                 tagClass[Counter1] = new string(TagReverser);
             }
@@ -230,7 +228,7 @@ namespace Halos_Bane
                 // table must be read after secondaryMagic is set, because the offsets depend on
                 // it.
                 mapDataReader.BaseStream.Seek(tagsOffset + (Counter1 * 16), SeekOrigin.Begin);
-                TagReverser = (mapDataReader.ReadChars(4));
+                TagReverser = mapDataReader.ReadChars(4);
                 Array.Reverse(TagReverser);
                 tagIndextagclass[Counter1] = new string(TagReverser);
                 tagIndexTagID[Counter1] = mapDataReader.ReadInt32();
@@ -343,7 +341,7 @@ namespace Halos_Bane
                         {
                             if (((ScannedReflexives)reflexives[reflexiveIndex]).reflexivesTranslatedOffset >= tagIndexTagOffset[tagIndex] && ((ScannedReflexives)reflexives[reflexiveIndex]).reflexivesTranslatedOffset < tagIndexTagOffset[tagIndex] + tagIndexTagSize[tagIndex])
                             {
-                                TempReflexives = (ScannedReflexives)(reflexives[reflexiveIndex]);
+                                TempReflexives = (ScannedReflexives)reflexives[reflexiveIndex];
                                 TempReflexives.endingTag = tagFilePaths[tagIndex];
                                 TempReflexives.reflexivesEndingTagIndexIndexer = tagIndex;
                                 TempReflexives.reflexivesInterflexiveTester = 0;
@@ -366,7 +364,6 @@ namespace Halos_Bane
         /// </summary>
         private ArrayList reflexiveEndingOffsetCalculator(ArrayList reflexives)
         {
-            //launching...
             ScannedReflexives TempReflexives = new ScannedReflexives();
             int currentPossibleLandingSite;
             for (Counter1 = 0; Counter1 < reflexives.Count; Counter1++)
@@ -566,8 +563,7 @@ namespace Halos_Bane
                 if (translatedOffset > metaStartPlusIndexOffset && translatedOffset < fileSize && testDWORD == 0 && chunkCount > 0)
                 {
                     tagMetaReflexiveChunkCount.Add(chunkCount);
-                    // The two tag offsets cancel out, leaving Counter1 * 4.
-                    tagMetaReflexiveOffset.Add(tagIndexTagOffset[metaTreeSelectedNodeIndex] + Counter1 * 4 - tagIndexTagOffset[metaTreeSelectedNodeIndex]);
+                    tagMetaReflexiveOffset.Add(Counter1 * 4);
                     tagMetaReflexiveTranslatedOffset.Add(translatedOffset - tagIndexTagOffset[metaTreeSelectedNodeIndex]);
                 }
             }
@@ -706,7 +702,6 @@ namespace Halos_Bane
                         Convert.ToInt32(interflexivesTranslatedOffset[Counter1]) < endingIn)
                         endingIn = Convert.ToInt32(interflexivesTranslatedOffset[Counter1]);
             }
-            /*     Final stages     */
             tagMetaReflexiveTranslatedOffset[arrayListIndex] = interflexiveOffsetInTag;
             tagMetaReflexiveChunkSize[arrayListIndex] = (endingIn - interflexiveOffsetInTag) / Convert.ToInt32(tagMetaReflexiveChunkCount[arrayListIndex]);
             tagMetaReflexiveNextTranslatedOffset[arrayListIndex] = endingIn;
